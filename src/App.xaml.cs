@@ -11,7 +11,6 @@ using Composite.Models;
 using System.Windows.Media;
 using System.Collections;
 
-using Composite.Models.Native;
 
 namespace Composite
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Composite.ViewModels;
-using Matchbox.Common.Helpers;
 
 namespace Composite.Controls
 {

@@ -1,7 +1,6 @@
  
  
 using Composite.Models;
-using Matchbox.Common.Helpers;
 
 namespace Composite.ViewModels
 {

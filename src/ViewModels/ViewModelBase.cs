@@ -40,6 +40,25 @@ namespace Composite.ViewModels
             RaisePropertyChanged(propertyName);
             return true;
         }
+
+        /// <summary>
+        /// With dispatchToUIThread false this is the three-argument form; with true the change is
+        /// raised on the UI thread through SmartDispatcher.
+        /// </summary>
+        protected virtual bool CheckForPropertyChanged<T>(ref T currentValue, T newValue, string propertyName, bool dispatchToUIThread)
+        {
+            if (!dispatchToUIThread)
+            {
+                return CheckForPropertyChanged(ref currentValue, newValue, propertyName);
+            }
+            if (currentValue != null && currentValue.Equals(newValue))
+            {
+                return false;
+            }
+            currentValue = newValue;
+            SmartDispatcher.Dispatch(() => RaisePropertyChanged(propertyName));
+            return true;
+        }
     }
 
 }

@@ -3,7 +3,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using Composite.Models;
-using Matchbox.Common.Helpers;
 using Microsoft.Devices;
 
 namespace Composite.Painting.Brushes
@@ -189,9 +188,9 @@ namespace Composite.Painting.Brushes
                     {
                         int index = y2 * canvas.PixelWidth + x2;
 
-                        // Mirrors x about column 640, so x2 = 0 reads column 640 and x2 = 100
-                        // reads column 540.
-                        int backX = 640 - x2;
+                        // Mirrors x within the 640-wide frame, so x2 = 0 reads column 639 and
+                        // x2 = 100 reads column 539.
+                        int backX = 639 - x2;
 
                         
                         if (pausedVideo == null)

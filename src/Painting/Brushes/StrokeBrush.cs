@@ -187,7 +187,7 @@ namespace Composite.Painting.Brushes
                             int pixelPosition = pixelPositionY * canvas.PixelWidth + pixelPositionX;
 
                             // change index to be mirrored, because it's the FrontFacing camera
-                            int mirroredStreamPixelPositionX = 640 - pixelPositionX;
+                            int mirroredStreamPixelPositionX = 639 - pixelPositionX;
                             Color pixelColor;
 
                             // when the user is still drawing, the video is still running
