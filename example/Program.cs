@@ -89,13 +89,8 @@ class Program
     {
         for (int i = 0; i < 500; i++)
         {
-            try
-            {
-                if (camera.CaptureLatestYCbCrFrame().Any(value => value != 0)) return;
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-            }
+            byte[] frame = camera.CaptureLatestYCbCrFrame();
+            if (frame != null && frame.Any(value => value != 0)) return;
             Thread.Sleep(10);
         }
         throw new FormatException("the camera gave no frame");

@@ -88,8 +88,9 @@ namespace Composite {
 			//setup two buffers
 			const int NumberOfBuffers = 2;
 
-			// Buffers are added on every start of polling and never removed, so after a restart or
-			// flip the list grows while indices 0 and 1 stay the only ones used.
+			// The buffers of an earlier start are dropped, so after a restart or flip both are
+			// sized for the camera now live.
+			this.cameraList.Clear();
 			for (int i = 0; i < NumberOfBuffers; ++i) {
 				this.cameraList.Add(new byte[bufferSize]);
 			}
@@ -226,14 +227,14 @@ namespace Composite {
 
 
 		/// <summary>
-		/// Reuses one array sized from the first resolution; after a flip to a camera with a
-		/// different preview size the array is not resized. Returns null when no camera exists.
+		/// Reuses one array, made anew when the preview resolution changes. Returns null when no
+		/// camera exists.
 		/// </summary>
 		internal int[] CaptureLatestFrame() {
 			//Fill the staging area with the video feed being feeded back
 			if (this.photoCamera != null) {
 
-				if (this.pixelData == null)
+				if (this.pixelData == null || this.pixelData.Length != this.ResolutionX * this.ResolutionY)
 					this.pixelData = new int[this.ResolutionX * this.ResolutionY];
 
 
@@ -249,10 +250,10 @@ namespace Composite {
 
 		/// <summary>
 		/// Returns the shared buffer itself, not a copy, so its contents can change once the poller
-		/// wraps round to it.
+		/// wraps round to it. Returns null until the poller has made its two buffers.
 		/// </summary>
 		internal byte[] CaptureLatestYCbCrFrame() {
-			if (this.photoCamera != null) {
+			if (this.photoCamera != null && this.cameraList.Count > 1) {
 				//the other buffer holds the most recent complete frame,
 				//while the polling thread writes into the current one
 

@@ -126,8 +126,8 @@ namespace Composite
                 }
                 if (renderCanvas != null)
                     renderCanvas.Margin = new Thickness(38, 0, 72, 0);
-                base.OnOrientationChanged(e);
             }
+            base.OnOrientationChanged(e);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -473,7 +473,7 @@ namespace Composite
         {
             // Undoes the preview swap made in renderCanvas_PaintStarted; the conditions match
             // those used there.
-            if (isManipulationActive && camera.IsCameraOn && Settings.Default.Brush.IsPausedWhenPainting && isVideoOn)
+            if (isManipulationActive && camera.IsCameraOn && Settings.Default.Brush.IsPausedWhenPainting && !isVideoPaused && isVideoOn)
             {
                 SmartDispatcher.Dispatch(() => { 
                     renderCanvas.ClearCameraPause(); 
@@ -779,6 +779,7 @@ namespace Composite
             if (progressTimerCount == 1)
             {
                 progressIndicator.IsVisible = false;
+                progressTimer.Stop();
             }
 
             progressTimerCount = 1;

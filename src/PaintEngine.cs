@@ -143,15 +143,17 @@ namespace Composite
                 currentVideo.Invalidate();
             });
 
-            if (currentVideo != null)
+            // Read once, since unpausing clears currentVideo from another thread.
+            WriteableBitmap video = currentVideo;
+            if (video != null)
             {
                 // The copy runs on the calling thread; only Invalidate is dispatched to the UI
                 // thread.
-                Array.Copy(pixels, currentVideo.Pixels, pixels.Length);
+                Array.Copy(pixels, video.Pixels, pixels.Length);
 
                 SmartDispatcher.Dispatch(() =>
                 {
-                    currentVideo.Invalidate();
+                    video.Invalidate();
                 });
             }
         }

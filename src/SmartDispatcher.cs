@@ -14,12 +14,12 @@ namespace Composite
         }
 
         /// <summary>
-        /// Reads RootVisual once, so the first use of this class must come after RootVisual is set
-        /// or the dispatcher will be wrong or null.
+        /// Takes the deployment's dispatcher, the UI thread's, which exists before RootVisual is
+        /// set; App calls Init from its constructor.
         /// </summary>
         static SmartDispatcher()
         {
-            dispatcher = Application.Current.RootVisual.Dispatcher;
+            dispatcher = Deployment.Current.Dispatcher;
         }
 
         #region Public Members

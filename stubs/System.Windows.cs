@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone platform (Silverlight's System.Windows): the point and size types,
-// and Application.Current.RootVisual, whose Dispatcher SmartDispatcher uses. No UI runs here.
+// and Deployment.Current, whose Dispatcher SmartDispatcher uses. No UI runs here.
 using System.Windows.Threading;
 
 namespace System.Windows
@@ -33,18 +33,16 @@ namespace System.Windows
         public double Height { get; set; }
     }
 
-    /// <summary>The object that owns a dispatcher; the root visual is one.</summary>
+    /// <summary>The object that owns a dispatcher; the deployment is one.</summary>
     public class DependencyObject
     {
         public Dispatcher Dispatcher { get; } = new Dispatcher();
     }
 
-    /// <summary>The running application: its root visual stands for the phone's UI thread.</summary>
-    public class Application
+    /// <summary>The running application's deployment: its dispatcher stands for the phone's UI thread.</summary>
+    public class Deployment : DependencyObject
     {
-        public static Application Current { get; } = new Application();
-
-        public DependencyObject RootVisual { get; set; } = new DependencyObject();
+        public static Deployment Current { get; } = new Deployment();
     }
 }
 

@@ -115,7 +115,7 @@ namespace Composite.Tests
             var other = new BrushEffectsViewModel();
             loaded.Randomize();
             other.Randomize();
-            Assert.Equal(new[] { loaded.Red, loaded.Green, loaded.Blue, loaded.Brightness, loaded.Contrast },
+            Assert.NotEqual(new[] { loaded.Red, loaded.Green, loaded.Blue, loaded.Brightness, loaded.Contrast },
                 new[] { other.Red, other.Green, other.Blue, other.Brightness, other.Contrast });
             Assert.All(new[] { loaded.Red, loaded.Green, loaded.Blue, loaded.Brightness, loaded.Contrast },
                 value => Assert.InRange(value, 0, 0.999999));
@@ -143,7 +143,15 @@ namespace Composite.Tests
                 phone.Stroke(new Point(50, 50));
                 Assert.Equal(Left, phone.Pixel(50, 50));
 
-                phone.Engine.IsVideoPaused = false;
+                // the user unpauses while the frame given last is still to be shown
+                using (var gate = new ManualResetEventSlim())
+                {
+                    SmartDispatcher.Dispatch(() => gate.Wait());
+                    phone.Engine.SetPausedVideoImage(cameraPaused.Pixels);
+                    phone.Engine.IsVideoPaused = false;
+                    gate.Set();
+                    Phone.DrainDispatcher();
+                }
                 phone.Stroke(new Point(150, 150));
                 Phone.AssertClose(Right, phone.Pixel(150, 150));
             }
@@ -246,6 +254,10 @@ namespace Composite.Tests
         {
             UseBrush(0.3, 1, options => options.IsStrokeChecked = true);
             Settings.Default.Guide = new Guide { IsGuideNecessary = false };
+            // edited in place and assigned back, as MainPage does with the trial and the guide
+            BrushOptions edited = Settings.Default.Brush;
+            edited.Size = 0.4;
+            Settings.Default.Brush = edited;
 
             // A fresh load of the core stands for the app's next start.
             var nextStart = new AssemblyLoadContext("next start", true);
@@ -257,7 +269,7 @@ namespace Composite.Tests
                 Assert.NotSame(Settings.Default, settings);
                 object brush = settingsType.GetProperty("Brush").GetValue(settings);
                 Assert.Equal("Stroke", brush.GetType().GetProperty("Shape").GetValue(brush).ToString());
-                Assert.Equal(0.3, brush.GetType().GetProperty("Size").GetValue(brush));
+                Assert.Equal(0.4, brush.GetType().GetProperty("Size").GetValue(brush));
                 object guide = settingsType.GetProperty("Guide").GetValue(settings);
                 Assert.Equal(false, guide.GetType().GetProperty("IsGuideNecessary").GetValue(guide));
             }

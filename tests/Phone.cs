@@ -44,15 +44,8 @@ namespace Composite.Tests
         {
             for (int i = 0; i < 300; i++)
             {
-                try
-                {
-                    byte[] frame = Camera.CaptureLatestYCbCrFrame();
-                    if (Close(ColorProcessor.GetArgb(Camera.YCbCrPixelLayout, frame, 0, 0), PhotoCamera.Picture[0])) return frame;
-                }
-                catch (ArgumentOutOfRangeException)
-                {
-                    // the poll thread has not made its buffers yet
-                }
+                byte[] frame = Camera.CaptureLatestYCbCrFrame();
+                if (frame != null && Close(ColorProcessor.GetArgb(Camera.YCbCrPixelLayout, frame, 0, 0), PhotoCamera.Picture[0])) return frame;
                 Thread.Sleep(10);
             }
             throw new TimeoutException("no camera frame");

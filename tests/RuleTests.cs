@@ -4,6 +4,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Composite.Models;
 using Composite.Painting;
+using Composite.Painting.Brushes;
 using Composite.ViewModels;
 using Microsoft.Devices;
 using Xunit;
@@ -42,6 +43,8 @@ namespace Composite.Tests
             Assert.Equal(0, ColorProcessor.GetOpacity(0));
 
             byte r, g, b;
+            ColorProcessor.AdjustRGB(Color.FromArgb(255, 200, 100, 20), 1.5, 1.5, 0.5, out r, out g, out b);
+            Assert.Equal(new byte[] { 255, 150, 10 }, new[] { r, g, b });
             ColorProcessor.AdjustContrast(Color.FromArgb(255, 200, 160, 20), 2, out r, out g, out b);
             Assert.Equal(new byte[] { 255, 192, 0 }, new[] { r, g, b });
             ColorProcessor.AdjustBrightness(Color.FromArgb(255, 230, 100, 20), -255, out r, out g, out b);
@@ -76,7 +79,7 @@ namespace Composite.Tests
         }
 
         [Fact]
-        public void TheStrokeBrushStepsBetweenPointsOnlyPastAStep()
+        public void TheBrushesStepBetweenPointsOnlyPastAStepAndStopAtTheTouch()
         {
             // radius 5, so the stroke steps by a quarter of it
             JobTests.UseBrush(0.1, 1, options => options.IsStrokeChecked = true);
@@ -88,6 +91,14 @@ namespace Composite.Tests
                 phone.Stroke(new Point(100, 200), new Point(130, 200));
                 for (int x = 95; x <= 135; x++) Phone.AssertClose(JobTests.Left, phone.Pixel(x, 200));
                 Assert.Equal(0, phone.Pixel(130, 206));
+                Assert.Equal(0, phone.Pixel(136, 200));
+
+                // the base stepping, which the square brush keeps, steps by the whole size
+                var square = new SquareBrush();
+                square.StartDraw(phone.Frame(), phone.Camera.YCbCrPixelLayout, null, phone.Engine.CanvasImage, new Point(100, 300));
+                square.DrawFromLastPoint(phone.Frame(), phone.Camera.YCbCrPixelLayout, null, phone.Engine.CanvasImage, new Point(200, 300), new Point());
+                for (int x = 95; x <= 205; x++) Phone.AssertClose(JobTests.Left, phone.Pixel(x, 300));
+                Assert.Equal(0, phone.Pixel(206, 300));
             }
         }
 
@@ -115,12 +126,20 @@ namespace Composite.Tests
         }
 
         [Fact]
-        public void ACameraWithNothingToShowFailsToStart()
+        public void ACameraWithNothingToShowFailsToStartAndGivesNoFrameUntilItStarts()
         {
             using (var phone = new Phone(null))
             {
                 Assert.False(phone.Initialized);
                 Assert.False(phone.Camera.IsCameraOn);
+                Assert.Null(phone.Camera.CaptureLatestYCbCrFrame());
+                Assert.ThrowsAny<ArgumentException>(() => phone.Camera.CaptureLatestFrame());
+
+                PhotoCamera.Picture = Phone.Picture(JobTests.Left, JobTests.Right);
+                phone.Camera.VideoToggle();
+                Assert.True(phone.Initialized);
+                Assert.Equal(JobTests.Right, phone.Camera.CaptureLatestFrame()[Phone.Width - 1]);
+
                 phone.Camera.Stop();
                 Assert.Null(phone.Camera.CaptureLatestFrame());
                 Assert.Null(phone.Camera.CaptureLatestYCbCrFrame());

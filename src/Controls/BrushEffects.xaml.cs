@@ -30,7 +30,7 @@ namespace Composite.Controls
         /// Paces the pump thread: it waits here after each frame until the UI thread has
         /// invalidated the bitmap, so it never overwrites pixels mid-render.
         /// </summary>
-        private ManualResetEvent pauseFramesEvent = new ManualResetEvent(true);
+        private AutoResetEvent pauseFramesEvent = new AutoResetEvent(true);
         private WriteableBitmap cameraFrame;
         /// <summary>
         /// Read by the pump loop on every pass; setting it stops the thread after the frame in
@@ -218,6 +218,8 @@ namespace Composite.Controls
             // Cleared so the WaitOne below blocks until the first dispatched Invalidate runs.
             pauseFramesEvent.Reset();
 
+            // Read once, since ClearCamera clears the field while this thread may still run.
+            var camera = this.camera;
             var layout = camera.YCbCrPixelLayout;
 
             byte[] currentPreviewBuffer = new byte[layout.RequiredBufferSize];
@@ -227,7 +229,7 @@ namespace Composite.Controls
                 // Each adjustment is skipped when neutral, saving per-pixel work on the common
                 // default settings.
                 bool doRGB = (this.red != 1.0) || (this.green != 1.0) || (this.blue != 1.0);
-                bool doContrast = Math.Abs(this.contrast - 0.5) > 0.04;
+                bool doContrast = Math.Abs(this.contrast - 1.0) > 0.04;
                 bool doBrightness = Math.Abs(this.brightness - 0.5) > 0.04;
 
                 // Retrieve the latest frame from the camera.

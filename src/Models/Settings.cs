@@ -32,9 +32,9 @@ namespace Composite.Models
             get { return brush ?? (brush = GetValueOrDefault<BrushOptions>(brushKeyName, DefaultBrush())); }
             set
             {
-                // Save runs only when AddOrUpdateValue reports a change; assigning the same
-                // instance again skips the save.
-                if (AddOrUpdateValue(brushKeyName, value))
+                // Save runs when AddOrUpdateValue reports a change, or when the cached instance
+                // comes back, since its fields may have been edited.
+                if (AddOrUpdateValue(brushKeyName, value) || value == brush)
                 {
                     brush = value;
                     Save();
@@ -48,7 +48,7 @@ namespace Composite.Models
             get { return effects ?? (effects = GetValueOrDefault<BrushEffects>(effectsKeyName, DefaultEffects())); }
             set
             {
-                if (AddOrUpdateValue(effectsKeyName, value))
+                if (AddOrUpdateValue(effectsKeyName, value) || value == effects)
                 {
                     effects = value;
                     Save();
@@ -62,8 +62,7 @@ namespace Composite.Models
             get { return video ?? (video = GetValueOrDefault<Video>(videoKeyName, DefaultVideo())); }
             set
             {
-                // Unlike Brush and Effects, these setters always save, whether the stored value
-                // changed or not.
+                // These setters always save, whether the stored value changed or not.
                 AddOrUpdateValue(videoKeyName, value);
                 video = value;
                 Save();
@@ -216,7 +215,7 @@ namespace Composite.Models
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("Exception while saving configuration", ex);
+                Debug.WriteLine("Exception while saving configuration: {0}", ex);
             }
         }
         #endregion

@@ -75,14 +75,13 @@ namespace Composite.Painting
         }
 
         /// <summary>
-        /// Scales each channel; a factor above 1 can exceed 255 and the byte cast wraps rather than
-        /// clamps.
+        /// Scales each channel; a factor above 1 can exceed 255, so the result is clamped.
         /// </summary>
         internal static void AdjustRGB(Color color, double red, double green, double blue, out byte r, out byte g, out byte b)
         {
-            r = (byte)(color.R * red);
-            g = (byte)(color.G * green);
-            b = (byte)(color.B * blue);
+            r = ClampToByte(color.R * red);
+            g = ClampToByte(color.G * green);
+            b = ClampToByte(color.B * blue);
         }
 
         /// <summary>

@@ -60,10 +60,7 @@ namespace Composite.ViewModels
             }
         }
 
-        /// <summary>
-        /// Fixed seed: Randomize gives the same sequence each time a view model is created.
-        /// </summary>
-        private Random randomGenerator = new Random(9000);
+        private Random randomGenerator = new Random();
         
         public BrushEffectsViewModel()
 		{

@@ -98,7 +98,7 @@ namespace Composite.Painting.Brushes
                // do while as many times, as the brushsize fits into the distance
                int amount = (int)(Math.Round(distance / AdjustedSize));
 
-               for (int i = 0; i <= amount; i++)
+               for (int i = 0; i < amount; i++)
                {
                    // Each step moves before it draws, so the dab at lastPoint itself is never
                    // repeated.

@@ -76,9 +76,9 @@ namespace Composite.Painting.Brushes
             var isEffectRGBChanged = Settings.Default.Effects.Red != 1 ||
                 Settings.Default.Effects.Green != 1 ||
                 Settings.Default.Effects.Blue != 1;
-            // Contrast and brightness count as neutral within 0.04 of 0.5, so 0.46 to 0.54 skips
-            // the adjustment.
-            var isEffectContrastChanged = System.Math.Abs(Settings.Default.Effects.Contrast - 0.5) > .04;
+            // Contrast counts as neutral within 0.04 of 1, and brightness within 0.04 of 0.5,
+            // which adds under one step; those values skip the adjustment.
+            var isEffectContrastChanged = System.Math.Abs(Settings.Default.Effects.Contrast - 1) > .04;
             var isEffectBrightnessChanged = System.Math.Abs(Settings.Default.Effects.Brightness - 0.5) > .04;
 
             // Loops include both ends, so a half-width of n covers 2n + 1 pixels per side.
@@ -174,7 +174,7 @@ namespace Composite.Painting.Brushes
             var isEffectRGBChanged = Settings.Default.Effects.Red != 1 ||
                 Settings.Default.Effects.Green != 1 ||
                 Settings.Default.Effects.Blue != 1;
-            var isEffectContrastChanged = System.Math.Abs(Settings.Default.Effects.Contrast - 0.5) > .04;
+            var isEffectContrastChanged = System.Math.Abs(Settings.Default.Effects.Contrast - 1) > .04;
             var isEffectBrightnessChanged = System.Math.Abs(Settings.Default.Effects.Brightness - 0.5) > .04;
             
             for (int y = -(int)adjustedSize.Y; y <= (int)adjustedSize.Y; y++)

@@ -36,9 +36,9 @@ namespace Composite.Painting.Brushes
             // makes a disc.
             int brushSizeSquare = radiusOfBrush * radiusOfBrush;
 
-            // Contrast and brightness of 0.5 are neutral. Values within 0.04 of 0.5 are skipped,
-            // so 0.46 to 0.54 leave the colour as it is.
-            bool applyContrast = Math.Abs(Settings.Default.Effects.Contrast - 0.5) > 0.04;
+            // Contrast 1 is neutral, and a brightness within 0.04 of 0.5 adds under one step, so
+            // values that close are skipped and leave the colour as it is.
+            bool applyContrast = Math.Abs(Settings.Default.Effects.Contrast - 1) > 0.04;
             bool applyBrightness = Math.Abs(Settings.Default.Effects.Brightness - 0.5) > 0.04;
             // Channel factors of 1 are neutral. Work this out once per dab, not once per pixel.
             bool applyRGB = (Settings.Default.Effects.Red != 1) || (Settings.Default.Effects.Green != 1) || (Settings.Default.Effects.Blue != 1);
@@ -163,7 +163,7 @@ namespace Composite.Painting.Brushes
             int radiusOfBrush = (int)AdjustedSize;
             int brushSizeSquare = radiusOfBrush * radiusOfBrush;
 
-            bool applyContrast = Math.Abs(Settings.Default.Effects.Contrast - 0.5) > 0.04;
+            bool applyContrast = Math.Abs(Settings.Default.Effects.Contrast - 1) > 0.04;
             bool applyBrightness = Math.Abs(Settings.Default.Effects.Brightness - 0.5) > 0.04;
             bool applyRGB = (Settings.Default.Effects.Red != 1) || (Settings.Default.Effects.Green != 1) || (Settings.Default.Effects.Blue != 1);
 
@@ -291,7 +291,7 @@ namespace Composite.Painting.Brushes
                 // do while as many times, as the step size fits into the distance
                 int amount = (int)(Math.Round(distance / smallerAdjustedSize));
 
-                for (int i = 0; i <= amount; i++)
+                for (int i = 0; i < amount; i++)
                 {
                     drawPoint.X = drawPoint.X + multiplied.X;
                     drawPoint.Y = drawPoint.Y + multiplied.Y;
