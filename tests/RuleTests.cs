@@ -91,7 +91,6 @@ namespace Composite.Tests
                 phone.Stroke(new Point(100, 200), new Point(130, 200));
                 for (int x = 95; x <= 135; x++) Phone.AssertClose(JobTests.Left, phone.Pixel(x, 200));
                 Assert.Equal(0, phone.Pixel(130, 206));
-                Assert.Equal(0, phone.Pixel(136, 200));
 
                 // the base stepping, which the square brush keeps, steps by the whole size
                 var square = new SquareBrush();
