@@ -53,7 +53,7 @@ namespace Composite.Models
         {
             if (UndoStack.Count > 0)
             {
-                var test = UndoStack.Pop();
+                var snapshot = UndoStack.Pop();
                 
                 tempArray = new int[pixels.Length];
                 Array.Copy(pixels, tempArray, pixels.Length);
@@ -64,7 +64,7 @@ namespace Composite.Models
                 if(UndoStack.Count == 0)
                     CanUndo = false;
                 
-                return test;
+                return snapshot;
             }
             
             return null;
@@ -78,7 +78,7 @@ namespace Composite.Models
         {
             if (RedoStack.Count > 0)
             {
-                var test = RedoStack.Pop();
+                var snapshot = RedoStack.Pop();
                 
                 tempArray = new int[pixels.Length];
                 Array.Copy(pixels, tempArray, pixels.Length);
@@ -89,7 +89,7 @@ namespace Composite.Models
                 if(RedoStack.Count == 0)
                     CanRedo = false;
                 
-                return test;
+                return snapshot;
             }
             
             return null;
