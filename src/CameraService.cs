@@ -17,7 +17,7 @@ namespace Composite {
 		private Thread backgroundPoll;
 		bool isPollingEnabled;
 
-		List<byte[]> cameraList;  //byte array are reference types
+		List<byte[]> frameBuffers;  //byte array are reference types
 
 		int currentPollIndex;   //make sure this will always be between 0,1
 
@@ -76,7 +76,7 @@ namespace Composite {
 			this.isCameraFlippable =
 				PhotoCamera.IsCameraTypeSupported(CameraType.FrontFacing);
 
-			cameraList = new List<byte[]>();
+			frameBuffers = new List<byte[]>();
 		}
 
 		//this runs in a background thread and reads out of the camera 
@@ -90,9 +90,9 @@ namespace Composite {
 
 			// The buffers of an earlier start are dropped, so after a restart or flip both are
 			// sized for the camera now live.
-			this.cameraList.Clear();
+			this.frameBuffers.Clear();
 			for (int i = 0; i < NumberOfBuffers; ++i) {
-				this.cameraList.Add(new byte[bufferSize]);
+				this.frameBuffers.Add(new byte[bufferSize]);
 			}
 
 			//place it into both buffers
@@ -100,7 +100,7 @@ namespace Composite {
 				// Attempt to lock so we don't blow up
 
 				try {
-					byte[] lockObject = this.cameraList[this.currentPollIndex];
+					byte[] lockObject = this.frameBuffers[this.currentPollIndex];
 
 					// Locking on the buffer itself lets a reader lock the same array; the recheck
 					// below stops a write after teardown has cleared the flag.
@@ -112,7 +112,7 @@ namespace Composite {
 
 						// The index flips only after a successful fill, so the other slot holds
 						// the last complete frame.
-						this.photoCamera.GetPreviewBufferYCbCr(this.cameraList[this.currentPollIndex]);
+						this.photoCamera.GetPreviewBufferYCbCr(this.frameBuffers[this.currentPollIndex]);
 						//flip index from 1 to 0
 						this.currentPollIndex = (this.currentPollIndex == 1) ? 0 : 1;
 					}
@@ -253,14 +253,14 @@ namespace Composite {
 		/// wraps round to it. Returns null until the poller has made its two buffers.
 		/// </summary>
 		internal byte[] CaptureLatestYCbCrFrame() {
-			if (this.photoCamera != null && this.cameraList.Count > 1) {
+			if (this.photoCamera != null && this.frameBuffers.Count > 1) {
 				//the other buffer holds the most recent complete frame,
 				//while the polling thread writes into the current one
 
 				//flip from 1 to 0, 0 to 1
 				int readToIndex = (currentPollIndex == 1) ? 0 : 1;
 
-				return cameraList[readToIndex];
+				return frameBuffers[readToIndex];
 
 			} else {
 				//failure
