@@ -163,7 +163,7 @@ namespace Composite.Controls
                 }
                 // The brush paints the shared bitmap, so each Invalidate from the pump shows up in
                 // the preview.
-                this.videoBrush.Source = this.cameraFrame as ImageSource;
+                this.videoBrush.Source = this.cameraFrame;
 
                 this.backgroundThread = new Thread(CameraPump);
                 this.backgroundThread.Start();

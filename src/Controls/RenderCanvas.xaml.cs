@@ -116,7 +116,6 @@ namespace Composite.Controls
             pointCount++;
 
             var velocity = e.Velocities.LinearVelocity;
-            var delta = e.DeltaManipulation.Translation;
 
             if (Painting != null)
                 Painting(e.ManipulationOrigin, velocity);
@@ -127,7 +126,6 @@ namespace Composite.Controls
             pointCount++;
 
             var velocity = e.FinalVelocities.LinearVelocity;
-            var delta = e.TotalManipulation.Translation;
 
             if (Painting != null)
                 Painting(e.ManipulationOrigin, velocity);
