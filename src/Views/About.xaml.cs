@@ -106,11 +106,11 @@ namespace Composite
             {
                 this.isTaskRunning = true;
 
-                var _marketplaceReview = new MarketplaceReviewTask();
+                var marketplaceReviewTask = new MarketplaceReviewTask();
 
                 try
                 {
-                    _marketplaceReview.Show();
+                    marketplaceReviewTask.Show();
                 }
                 catch (Exception)
                 {
